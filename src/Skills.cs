@@ -41,7 +41,7 @@ internal static class Skills
         // ---- secondary: Supersonic Clap (4s CD) --------
         var clap = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
         Fill(clap, "SECONDARY", typeof(SupersonicClap), "Weapon", 4f, InterruptPriority.Skill, true);
-        clap.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Shockwave());
+        clap.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Fireball());
         Assign(locator.secondary, clap);
 
         // ---- utility: Hypersonic Flight (12s CD) ------------------------
@@ -59,7 +59,7 @@ internal static class Skills
         var slam = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
         Fill(slam, "SPECIAL", typeof(PlanetarySlam), "Body", 10f,
             InterruptPriority.PrioritySkill, true);
-        slam.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Fireball());
+        slam.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Shockwave());
         Assign(locator.special, slam);
     }
 

@@ -263,7 +263,7 @@ namespace RoR2
     {
         public string skillName;
         public bool hideInCharacterSelect;
-        SkillFamily _skillFamily;
+        SkillFamily _skillFamily = null;
         public SkillFamily skillFamily => _skillFamily;
         public SkillDef skillDef;
         public int stock;

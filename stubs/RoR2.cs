@@ -67,10 +67,13 @@ namespace RoR2
 
         void Awake() => bodyIndex = BodyCatalog.FindBodyIndex(gameObject);
 
+        /// <summary>Spawns at full health.</summary>
         void Start()
         {
             RecalculateStats();
-            if (healthComponent) healthComponent.health = maxHealth;
+            if (!healthComponent) return;
+            healthComponent.health = maxHealth;
+            RecalculateStats();
         }
 
         void FixedUpdate()

@@ -185,13 +185,14 @@ namespace RoR2
 
     /// <summary>
     /// Velocity and root motion move the transform each step; with a flight granter the velocity
-    /// follows moveDirection x moveSpeed, on foot its horizontal part does. isGrounded is the host's.
+    /// follows moveDirection x moveSpeed, on foot its horizontal part turns toward it. isGrounded is the host's.
     /// </summary>
     public class CharacterMotor : MonoBehaviour
     {
         public Vector3 velocity, rootMotion, moveDirection;
         public bool isGrounded = true;
         public float airControl = 0.25f;
+        public float acceleration = 80f;
         public float mass = 100f;
         public CharacterGravityParameters gravityParameters { get; set; }
         public CharacterFlightParameters flightParameters { get; set; }
@@ -205,8 +206,10 @@ namespace RoR2
             if (isFlying) velocity = want;
             else
             {
-                velocity.x = want.x;
-                velocity.z = want.z;
+                // the horizontal part turns toward it at the acceleration, scaled by air control aloft
+                var gap = new Vector3(want.x - velocity.x, 0f, want.z - velocity.z);
+                float most = acceleration * (isGrounded ? 1f : airControl) * Time.fixedDeltaTime;
+                velocity += gap.magnitude <= most ? gap : gap.normalized * most;
                 if (!isGrounded && gravityParameters.channeledAntiGravityGranterCount <= 0)
                     velocity += Physics.gravity * Time.fixedDeltaTime;
             }

@@ -56,7 +56,7 @@ namespace UnityEngine
             return (Quaternion.AngleAxis(maxRadiansDelta * Mathf.Rad2Deg, axis) * current).normalized * m;
         }
 
-        public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
+        public override string ToString() => FormattableString.Invariant($"({x:F2}, {y:F2}, {z:F2})");
     }
 
     public struct Quaternion

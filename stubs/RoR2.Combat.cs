@@ -167,7 +167,7 @@ namespace RoR2
 
     public struct Wave
     {
-        public float amplitude, frequency, cycleOffset;
+        public float amplitude, frequency;
     }
 
     public static class ShakeEmitter

@@ -83,7 +83,6 @@ namespace UnityEngine
         public bool activeSelf { get; private set; } = true;
         public int layer;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -92,7 +91,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-        public GameObject gameObject => this;
         public bool activeInHierarchy => activeSelf && (!transform.parent || transform.parent.gameObject.activeInHierarchy);
         /// <summary>Live: in the scene, not under a prefab, not destroyed.</summary>
         internal bool isLive
@@ -146,7 +144,7 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
@@ -154,7 +152,6 @@ namespace UnityEngine
         public Quaternion localRotation = Quaternion.identity;
         public Vector3 localScale = Vector3.one;
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 pos = position, scale = lossyScale;
@@ -195,8 +192,6 @@ namespace UnityEngine
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
 
-        public int childCount => children.Count;
-        public Transform GetChild(int i) => children[i];
         /// <summary>A child by its path of names, "a/b".</summary>
         public Transform Find(string path)
         {
@@ -208,7 +203,6 @@ namespace UnityEngine
             }
             return t;
         }
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
     }
 
     public class Behaviour : Component
@@ -264,7 +258,6 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Collider collider;
-        public float distance;
     }
 
     /// <summary>Queries over the live colliders of the masked layers, each a sphere round its centre.</summary>
@@ -288,7 +281,7 @@ namespace UnityEngine
                 // nearest point of the swept segment to the collider's centre
                 float along = Mathf.Clamp(Vector3.Dot(c.worldCenter - origin, d), 0f, maxDistance);
                 if (Vector3.Distance(origin + d * along, c.worldCenter) <= radius + c.worldRadius)
-                    hits.Add(new RaycastHit { collider = c, distance = along });
+                    hits.Add(new RaycastHit { collider = c });
             }
             return hits.ToArray();
         }
@@ -299,7 +292,6 @@ namespace UnityEngine
         public static float fixedDeltaTime = 0.02f;
         public static float deltaTime = 0.02f;
         public static float fixedTime;
-        public static float time;
     }
 
     public enum TextureFormat { RGBA32 = 4 }
@@ -316,8 +308,7 @@ namespace UnityEngine
     {
         Color[] pixels;
 
-        Texture2D() : this(2, 2) { }
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, false) { }
+        Texture2D() => Reinitialize(2, 2);
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) => Reinitialize(width, height);
 
         internal void Reinitialize(int w, int h)
@@ -468,7 +459,6 @@ namespace UnityEngine
             foreach (MonoBehaviour b in live)
                 if (b && b.enabled && b.gameObject.isLive) Send(b, "FixedUpdate");
             Time.fixedTime += Time.fixedDeltaTime;
-            Time.time = Time.fixedTime;
             foreach (var d in delayed.Where(d => d.at <= Time.fixedTime).ToList())
             {
                 delayed.Remove(d);

@@ -13,7 +13,13 @@ typedef struct { uint8_t *data; uint32_t bufferLength, bytesRecorded; void *user
 typedef struct { WaveFormat format; long id; } Device;
 
 static long opened;
-static long handle_of(Device *d) { return d->id; }
+
+static int say(const char *call, const Device *h)
+{
+    printf("[winmm] %s handle=%ld\n", call, h->id);
+    fflush(stdout);
+    return 0;
+}
 
 int waveOutOpen(Device **h, uint32_t devId, const WaveFormat *fmt, void *cb, void *inst, uint32_t flags)
 {
@@ -21,17 +27,12 @@ int waveOutOpen(Device **h, uint32_t devId, const WaveFormat *fmt, void *cb, voi
     d->format = *fmt;
     d->id = ++opened;
     *h = d;
-    printf("[winmm] waveOutOpen handle=%ld\n", handle_of(d));
-    fflush(stdout);
-    return 0;
+    return say("waveOutOpen", d);
 }
 
-int waveOutPrepareHeader(Device *h, WaveHeader *hdr, uint32_t size)
-{
-    printf("[winmm] waveOutPrepareHeader handle=%ld\n", handle_of(h));
-    fflush(stdout);
-    return 0;
-}
+int waveOutPrepareHeader(Device *h, WaveHeader *hdr, uint32_t size) { return say("waveOutPrepareHeader", h); }
+int waveOutReset(Device *h) { return say("waveOutReset", h); }
+int waveOutUnprepareHeader(Device *h, WaveHeader *hdr, uint32_t size) { return say("waveOutUnprepareHeader", h); }
 
 int waveOutWrite(Device *h, WaveHeader *hdr, uint32_t size)
 {
@@ -43,30 +44,15 @@ int waveOutWrite(Device *h, WaveHeader *hdr, uint32_t size)
             if (s > peak) peak = s;
         }
     printf("[winmm] waveOutWrite handle=%ld format=%u channels=%u rate=%u bits=%u bytes=%u peak=%d\n",
-           handle_of(h), h->format.formatTag, h->format.channels, h->format.sampleRate,
+           h->id, h->format.formatTag, h->format.channels, h->format.sampleRate,
            h->format.bitsPerSample, hdr->bufferLength, peak);
-    fflush(stdout);
-    return 0;
-}
-
-int waveOutReset(Device *h)
-{
-    printf("[winmm] waveOutReset handle=%ld\n", handle_of(h));
-    fflush(stdout);
-    return 0;
-}
-
-int waveOutUnprepareHeader(Device *h, WaveHeader *hdr, uint32_t size)
-{
-    printf("[winmm] waveOutUnprepareHeader handle=%ld\n", handle_of(h));
     fflush(stdout);
     return 0;
 }
 
 int waveOutClose(Device *h)
 {
-    printf("[winmm] waveOutClose handle=%ld\n", handle_of(h));
-    fflush(stdout);
+    say("waveOutClose", h);
     free(h);
     return 0;
 }

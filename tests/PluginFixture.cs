@@ -96,7 +96,7 @@ public abstract class GameTest : IDisposable
         return body.GetComponent<CharacterBody>();
     }
 
-    /// <summary>Omni-Man at the origin, facing +z, after his first step.</summary>
+    /// <summary>Omni-Man (at the origin by default), facing +z, after his first step.</summary>
     protected CharacterBody SpawnOmni(Vector3 at = default)
     {
         CharacterBody omni = Spawn(at, TeamIndex.Player, OmniPrefab);

@@ -441,7 +441,7 @@ namespace UnityEngine
         public static void Print(string line) => System.Console.WriteLine(line);
 
         /// <summary>Every component of type T on a live, active object.</summary>
-        public static IEnumerable<T> Live<T>() where T : Component
+        internal static IEnumerable<T> Live<T>() where T : Component
         {
             all.RemoveAll(g => g.destroyed);
             return all.Where(g => g.isLive && g.activeInHierarchy).SelectMany(g => g.components.OfType<T>()).ToList();
@@ -588,13 +588,10 @@ namespace UnityEngine.Networking
 
     public class NetworkWriter
     {
-        internal readonly MemoryStream stream = new MemoryStream();
-        readonly BinaryWriter w;
-        public NetworkWriter() => w = new BinaryWriter(stream);
+        readonly BinaryWriter w = new BinaryWriter(new MemoryStream());
         public void Write(byte v) => w.Write(v);
         public void Write(bool v) => w.Write(v);
         public void Write(Vector3 v) { w.Write(v.x); w.Write(v.y); w.Write(v.z); }
-        public byte[] ToArray() => stream.ToArray();
     }
 
     public class NetworkReader

@@ -271,7 +271,8 @@ internal static class BodySetup
 
     /// <summary>Which outfit a ModelSkinController skin index belongs to (same order as <see cref="BuildSkins"/>).</summary>
     internal static string SkinOutfit(int skinIndex)
-        => skinIndex < 0 || skinIndex >= Outfits.Length ? null : Outfits[skinIndex].Outfit;
+        => skinIndex < 0 || skinIndex >= Outfits.Length + Specials.Length ? null
+            : skinIndex < Outfits.Length ? Outfits[skinIndex].Outfit : Specials[skinIndex - Outfits.Length].Outfit;
 
     internal static SkinDef Skin(int i) => skins != null && i >= 0 && i < skins.Length ? skins[i] : null;
 

@@ -50,7 +50,7 @@ public class PaletteTests : GameTest
         skins.ApplySkin(2);
         Assert.Equal("assets/omniman/skins/cop_alt2/matcop__body.mat", Material(model, "COP__Body"));
         skins.ApplySkin(4);
-        Assert.Equal("assets/omniman/skins/base_cosmic1/matbody.mat", Material(model, "Body"));
+        Assert.Equal("assets/omniman/skins/base_black/matbody.mat", Material(model, "Body"));
     }
 
     [Fact]
@@ -60,6 +60,6 @@ public class PaletteTests : GameTest
         Assert.Null(BodySetup.PaletteMaterial("Viltrumite", 5, "Viltrumite__Body"));
         Assert.Null(BodySetup.PaletteMaterial("Cape", 1, "Body"));
         Assert.Equal("assets/omniman/skins/pedestrian_alt4/matpedestrian__body.mat", BodySetup.PaletteMaterial("Pedestrian", 4, "Pedestrian__Body").name);
-        Assert.Equal(["Base", "Pedestrian", null, null], new[] { 0, 3, 4, -1 }.Select(BodySetup.SkinOutfit));
+        Assert.Equal(["Base", "Pedestrian", "Base", "Viltrumite", null, null], new[] { 0, 3, 4, 10, 11, -1 }.Select(BodySetup.SkinOutfit));
     }
 }

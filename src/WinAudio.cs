@@ -62,7 +62,7 @@ namespace OmniManMod
 
         static readonly Dictionary<string, List<Clip>> groups = new Dictionary<string, List<Clip>>();
         /// <summary>
-        /// Index 0 is voice and 1–6 are sfx. Sfx picks indexes from nextSfx, not from SfxChannels.
+        /// Index 0 is voice and 1–6 are sfx. Sfx picks indexes from nextSfx.
         /// </summary>
         static readonly Channel[] channels = new Channel[7];
         static readonly System.Random rng = new System.Random();
@@ -151,7 +151,7 @@ namespace OmniManMod
         internal static void Sfx(string group, float gain = 1f)
         {
             // Cycles 1,2,…,6,1,… and never lands on 0, which belongs to voice.
-            nextSfx = nextSfx % 6 + 1;
+            nextSfx = nextSfx % SfxChannels + 1;
             Play(group, nextSfx, gain);
         }
 

@@ -64,7 +64,7 @@ namespace OmniManMod.States
                 }
             }
 
-            Snd.Play("Play_loader_shift_release", gameObject);
+            Snd.Play(Snd.TakeOff, gameObject);
             Snd.Vo(gameObject, "vo_fly");
             Snd.Sfx(gameObject, "sfx_fly");
 
@@ -77,7 +77,7 @@ namespace OmniManMod.States
             if (!characterBody) return;
             EffectManager.SpawnEffect(OmniManPlugin.BoomEffect,
                 new EffectData { origin = characterBody.corePosition, scale = 4f }, false);
-            if (sound) Snd.Play("Play_treeBot_m2_launch", gameObject);
+            if (sound) Snd.Play(Snd.SonicBoom, gameObject);
         }
 
         public override void ProcessJump() { } // no jumping mid-flight.
@@ -154,7 +154,7 @@ namespace OmniManMod.States
                 // the same enemy can be hit again every 0.5s.
                 if (attack == null || rehit <= 0f)
                 {
-                    attack = InitMeleeOverlap(3f, OmniManPlugin.PunchHitEffect, GetModelTransform(), "Melee");
+                    attack = InitMeleeOverlap(Coef, OmniManPlugin.PunchHitEffect, GetModelTransform(), "Melee");
                     attack.damageType = new DamageTypeCombo(DamageType.Generic, DamageTypeExtended.Generic,
                         DamageSource.Utility);
                     attack.pushAwayForce = 3000f;

@@ -45,8 +45,8 @@ namespace OmniManMod.States
                     characterMotor.Motor.ForceUnground(0.1f);
             }
             Omni.SetFlying(anim, true, speed);
-            Snd.Play("Play_loader_R_variant_whooshDown", gameObject);
-            Snd.Play("Play_treeBot_m2_launch", gameObject);
+            Snd.Play(Snd.DiveWhoosh, gameObject);
+            Snd.Play(Snd.SonicBoom, gameObject);
             Snd.Vo(gameObject, "vo_slam");
             Snd.Sfx(gameObject, "sfx_dive");
 
@@ -62,7 +62,7 @@ namespace OmniManMod.States
             PlayFull("GroundPound", impact);
             if (characterMotor) characterMotor.velocity = Vector3.zero;
             if (NetworkServer.active) characterBody.AddTimedBuff(RoR2Content.Buffs.HiddenInvincibility, 0.25f);
-            Snd.Play("Play_acrid_shift_land", gameObject);
+            Snd.Play(Snd.Land, gameObject);
         }
 
         // Stops the dive on walls or enemies just ahead.
@@ -124,8 +124,8 @@ namespace OmniManMod.States
                 Vector3 at = characterBody.footPosition;
                 EffectManager.SpawnEffect(OmniManPlugin.BigSlamEffect,
                     new EffectData { origin = at, scale = Radius }, false);
-                Snd.Play("Play_loader_R_variant_slam", gameObject);
-                Snd.Play("Play_grandParent_attack1_boulderLarge_impact", gameObject);
+                Snd.Play(Snd.Slam, gameObject);
+                Snd.Play(Snd.SlamRumble, gameObject);
                 Snd.Sfx(gameObject, "sfx_slam");
                 Omni.Shake(at, 4f, 0.6f, 60f);
                 Omni.Blast(gameObject, damageStat, at, Radius, coef,

@@ -12,7 +12,7 @@ namespace OmniManMod
         /// <summary>
         /// False until the body index resolves after load, so no body is affected before that.
         /// </summary>
-        private static bool Is(CharacterBody b)
+        private static bool IsOmniMan(CharacterBody b)
         {
             return b && b.bodyIndex == OmniManPlugin.BodyIdx && OmniManPlugin.BodyIdx != BodyIndex.None;
         }
@@ -25,7 +25,7 @@ namespace OmniManMod
                 // Armour is added after the base calculation so that it is not overwritten; it is
                 // reapplied on every recalculation.
                 orig(self);
-                if (!Is(self) || ArmorField == null)
+                if (!IsOmniMan(self) || ArmorField == null)
                 {
                     return;
                 }
@@ -42,7 +42,7 @@ namespace OmniManMod
             {
                 // Halving happens before orig so that armour and everything downstream see the
                 // reduced damage.
-                if (self && Is(self.body) && info != null)
+                if (self && IsOmniMan(self.body) && info != null)
                 {
                     bool dot = info.dotIndex != DotController.DotIndex.None;
                     // Treated as fog only when there is no attacker and BypassArmor is set, so

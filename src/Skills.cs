@@ -26,17 +26,17 @@ internal static class Skills
             icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Portrait()),
         };
 
-        // ---- primary: Boom! punch combo --------------------------------------
-        var boom = ScriptableObject.CreateInstance<RoR2.Skills.SteppedSkillDef>();
+        // ---- primary: Viltrumite Combo -----------------------------------------
+        var combo = ScriptableObject.CreateInstance<RoR2.Skills.SteppedSkillDef>();
         // Three punches; a step resets to the first if the next press comes later than the grace
         // window.
-        boom.stepCount = 3;
-        boom.stepGraceDuration = 0.6f;
-        Fill(boom, "PRIMARY", typeof(Punch), "Weapon", 0f, InterruptPriority.Any, true);
-        boom.cancelSprintingOnActivation = false;   // strafe-jab keeps you running
-        boom.keywordTokens = ["KEYWORD_AGILE"];     // usable while sprinting
-        boom.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Slashes());
-        Assign(locator.primary, boom);
+        combo.stepCount = 3;
+        combo.stepGraceDuration = 0.6f;
+        Fill(combo, "PRIMARY", typeof(Punch), "Weapon", 0f, InterruptPriority.Any, true);
+        combo.cancelSprintingOnActivation = false;   // strafe-jab keeps you running
+        combo.keywordTokens = ["KEYWORD_AGILE"];     // usable while sprinting
+        combo.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Slashes());
+        Assign(locator.primary, combo);
 
         // ---- secondary: Supersonic Clap (4s CD) --------
         var clap = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();

@@ -176,9 +176,9 @@ namespace OmniManMod.States
             }
 
             // utility again, or a primary/secondary, ends the flight.
-            bool jump = fixedAge > 0.25f && inputBank && inputBank.skill3.justPressed;
+            bool utilityAgain = fixedAge > 0.25f && inputBank && inputBank.skill3.justPressed;
             bool combo = inputBank && (inputBank.skill1.justPressed || inputBank.skill2.justPressed);
-            if (jump || combo) outer.SetNextStateToMain();
+            if (utilityAgain || combo) outer.SetNextStateToMain();
         }
 
         public override void OnExit()

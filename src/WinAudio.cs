@@ -8,8 +8,6 @@ using UnityEngine;
 
 namespace OmniManMod
 {
-    // ---- WinAudio ----
-    //
     // Plays the mod's own wav clips directly through winmm, outside the game's sound engine.
     internal static class WinAudio
     {

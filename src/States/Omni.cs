@@ -6,7 +6,7 @@ using UnityEngine.Networking;
 
 namespace OmniManMod.States
 {
-    // ---- shared beat helpers ----
+    // ---- shared helpers ----
 
     internal static class Snd
     {
@@ -184,7 +184,7 @@ namespace OmniManMod.States
         public override void OnDeserialize(NetworkReader r) { base.OnDeserialize(r); step = r.ReadByte(); }
     }
 
-    // ---- SonicClap ----
+    // ---- Secondary: Supersonic Clap ----
     //
     // Charge -> clap. Stuns and damages enemies in a cone along the aim direction.
     public class SupersonicClap : OmniState

@@ -145,9 +145,9 @@ namespace OmniManMod
             Log.LogInfo($"Omni-Man registered (armor field resolved: {Passive.ArmorField != null})");
         }
 
-        private static RoR2.NetworkSoundEventDef SoundDef(string evt)
+        private static NetworkSoundEventDef SoundDef(string evt)
         {
-            RoR2.NetworkSoundEventDef def = ScriptableObject.CreateInstance<RoR2.NetworkSoundEventDef>();
+            NetworkSoundEventDef def = ScriptableObject.CreateInstance<NetworkSoundEventDef>();
             def.eventName = evt;
             def.name = "nse" + evt;
             ContentAddition.AddNetworkSoundEventDef(def);

@@ -23,11 +23,11 @@ internal static class Skills
             enabled = true,
             skillNameToken = "OMNIMAN_PASSIVE_NAME",
             skillDescriptionToken = "OMNIMAN_PASSIVE_DESC",
-            icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Portrait()),
+            icon = Icons.Sprite(Icons.Portrait()),
         };
 
         // ---- primary: Viltrumite Combo -----------------------------------------
-        var combo = ScriptableObject.CreateInstance<RoR2.Skills.SteppedSkillDef>();
+        var combo = ScriptableObject.CreateInstance<SteppedSkillDef>();
         // Three punches; a step resets to the first if the next press comes later than the grace
         // window.
         combo.stepCount = 3;
@@ -35,20 +35,20 @@ internal static class Skills
         Fill(combo, "PRIMARY", typeof(Punch), "Weapon", 0f, InterruptPriority.Any, true);
         combo.cancelSprintingOnActivation = false;   // strafe-jab keeps you running
         combo.keywordTokens = ["KEYWORD_AGILE"];     // usable while sprinting
-        combo.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Slashes());
+        combo.icon = Icons.Sprite(Icons.Slashes());
         Assign(locator.primary, combo);
 
         // ---- secondary: Supersonic Clap (4s CD) --------
-        var clap = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
+        var clap = ScriptableObject.CreateInstance<SkillDef>();
         Fill(clap, "SECONDARY", typeof(SupersonicClap), "Weapon", 4f, InterruptPriority.Skill, true);
-        clap.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Fireball());
+        clap.icon = Icons.Sprite(Icons.Fireball());
         Assign(locator.secondary, clap);
 
         // ---- utility: Hypersonic Flight (12s CD) ------------------------
-        var flight = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
+        var flight = ScriptableObject.CreateInstance<SkillDef>();
         Fill(flight, "UTILITY", typeof(HypersonicFlight), "Body", 12f, InterruptPriority.Any, false);
         flight.cancelSprintingOnActivation = false;
-        flight.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Dash());
+        flight.icon = Icons.Sprite(Icons.Dash());
         Assign(locator.utility, flight);
 
         // Runs before the special so the palette slot gets the next GenericSkill index after the
@@ -56,10 +56,10 @@ internal static class Skills
         SetupPalette(body);
 
         // ---- special: Planetary Slam (10s CD) --------------------------------
-        var slam = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
+        var slam = ScriptableObject.CreateInstance<SkillDef>();
         Fill(slam, "SPECIAL", typeof(PlanetarySlam), "Body", 10f,
             InterruptPriority.PrioritySkill, true);
-        slam.icon = OmniManMod.Icons.Sprite(OmniManMod.Icons.Shockwave());
+        slam.icon = Icons.Sprite(Icons.Shockwave());
         Assign(locator.special, slam);
     }
 
@@ -75,7 +75,7 @@ internal static class Skills
         PaletteDefs = new SkillDef[9];
         for (var i = 0; i < PaletteDefs.Length; i++)
         {
-            var def = ScriptableObject.CreateInstance<RoR2.Skills.SkillDef>();
+            var def = ScriptableObject.CreateInstance<SkillDef>();
             def.skillName = $"OmniManPalette{i}";
             def.name = def.skillName;
             def.skillNameToken = $"OMNIMAN_PALETTE_{i}";
@@ -104,7 +104,7 @@ internal static class Skills
     /// <summary>Generic-skill index the palette selector landed on.</summary>
     internal static int PaletteSlot = -1;
 
-    private static void Fill(RoR2.Skills.SkillDef s, string slot, Type state, string machine,
+    private static void Fill(SkillDef s, string slot, Type state, string machine,
         float cd, InterruptPriority prio, bool combat)
     {
         ContentAddition.AddEntityState(state, out _);
@@ -128,12 +128,12 @@ internal static class Skills
         ContentAddition.AddSkillDef(s);
     }
 
-    private static void Assign(GenericSkill slot, params RoR2.Skills.SkillDef[] defs)
+    private static void Assign(GenericSkill slot, params SkillDef[] defs)
     {
-        var family = ScriptableObject.CreateInstance<RoR2.Skills.SkillFamily>();
+        var family = ScriptableObject.CreateInstance<SkillFamily>();
         // Family name comes from the first def, so at least one def is required.
         family.name = defs[0].skillName + "Family";
-        family.variants = defs.Select(def => new RoR2.Skills.SkillFamily.Variant
+        family.variants = defs.Select(def => new SkillFamily.Variant
         {
             skillDef = def,
             viewableNode = new(def.skillNameToken, false, null),

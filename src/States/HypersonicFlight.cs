@@ -34,7 +34,7 @@ namespace OmniManMod.States
             model = GetModelTransform();
             if (characterDirection) lastYaw = characterDirection.yaw;
             if (characterMotor && characterMotor.isGrounded && OmniManPlugin.TakeoffDust)
-                UnityEngine.Object.Destroy(UnityEngine.Object.Instantiate(OmniManPlugin.TakeoffDust,
+                Object.Destroy(Object.Instantiate(OmniManPlugin.TakeoffDust,
                     characterBody.footPosition, Quaternion.identity), 3f);
             if (characterMotor)
             {

@@ -104,7 +104,6 @@ namespace OmniManMod.States
 
             if (!body.hasEffectiveAuthority || !body.healthComponent) return;
 
-            // Kills are counted through a buff stack.
             var signal = OmniManPlugin.KillSignal;
             // Kills show up as a growing buff stack, so any increase counts as a kill.
             int kills = signal ? body.GetBuffCount(signal) : 0;
